@@ -1,0 +1,5 @@
+namespace Celeste.Mod.RestlessDays;
+
+public class RestlessDaysModuleSession : EverestModuleSession {
+    public RestlessDaysModuleSession() { }
+}
