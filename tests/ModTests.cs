@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RestlessDays.Tests;
 
-// The hooks are static, so all tests stay in this one class, which xunit runs one test at a time.
+// The hooks are static: xunit runs the tests of this one class one at a time.
 public class ModTests : IDisposable {
     private readonly RestlessDaysModule module = new();
     private readonly Level level = new() { CameraLockMode = Level.CameraLockModes.FinalBoss };
@@ -41,15 +41,17 @@ public class ModTests : IDisposable {
     public void Dispose() => module.Unload();
 
     [Fact]
-    public void LoadingGivesTheModuleItsObjectsAndUnloadTakesTheHooksOff() {
+    public void LoadingGivesTheModuleItsObjectsAndHooksAndUnloadTakesThemOff() {
         Assert.Same(module, RestlessDaysModule.Instance);
         Assert.Same(module._Settings, RestlessDaysModule.Settings);
         Assert.Same(module._Session, RestlessDaysModule.Session);
         Assert.Same(module._SaveData, RestlessDaysModule.SaveData);
         Assert.Equal(LogLevel.Verbose, Logger.Levels[nameof(RestlessDaysModule)]);
+        Delegate[] Hooks() => [On.Celeste.Player.FinalBossPushLaunch, On.Celeste.FinalBoss.Update,
+            On.Celeste.TheoCrystal.Update, On.Celeste.TheoCrystal.Die, On.Celeste.Level.Update];
+        Assert.All(Hooks(), Assert.NotNull);
         module.Unload();
-        Assert.All(new Delegate[] { On.Celeste.Player.FinalBossPushLaunch, On.Celeste.FinalBoss.Update,
-            On.Celeste.TheoCrystal.Update, On.Celeste.TheoCrystal.Die, On.Celeste.Level.Update }, Assert.Null);
+        Assert.All(Hooks(), Assert.Null);
     }
 
     [Fact]
@@ -125,7 +127,7 @@ public class ModTests : IDisposable {
 
     [Fact]
     public void InAnotherMapEachHookLeavesTheHostAlone() {
-        session.Area.SID = "Celeste/1-ForsakenCity";
+        session.Area.SID = "Other/Map";
         Set("hit_badeline", "theo_got");
         level.Update();
         player.FinalBossPushLaunch(1);

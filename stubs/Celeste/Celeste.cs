@@ -1,4 +1,4 @@
-// Stand-in for Celeste, Monocle, Everest and MonoMod: only what Restless Days calls; it draws and plays nothing.
+// Stand-in for Celeste, Monocle, Everest and MonoMod: only what Restless Days calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -188,6 +188,6 @@ namespace On.Celeste {
     }
 
     public static class CameraLocker {
-        public delegate void orig_EntityAdded(C.CameraLocker self, global::Monocle.Scene scene);
+        public delegate void orig_EntityAdded(C.CameraLocker self, Monocle.Scene scene);
     }
 }
