@@ -41,5 +41,4 @@ Console.WriteLine($"crystal: position {crystal.Position}, speed {crystal.Speed},
 Console.WriteLine($"holder: position {holder.Position}, speed {holder.speed}, animation '{holder.Sprite.CurrentAnimationID}'");
 Console.WriteLine($"player's speed after the launch: {player.Speed}");
 Console.WriteLine($"player dead: {player.Dead}, crystal visible: {crystal.sprite.Visible}");
-Console.WriteLine($"flags still set: {string.Join(' ', level.Session.Flags)}");
 module.Unload();

@@ -86,7 +86,7 @@ public class RestlessDaysModule : EverestModule {
         if (session.GetFlag("normal_theo"))
             return;
 
-        Vector2 attractpos = new((float) session.GetCounter("attract_x"), (float) session.GetCounter("attract_y"));
+        Vector2 attractpos = new(session.GetCounter("attract_x"), session.GetCounter("attract_y"));
 
         if (session.GetFlag("launch")) {
             session.SetFlag("launch", false);
