@@ -20,7 +20,7 @@ public class RestlessDaysModule : EverestModule {
     }
 
     public override void Load() {
-        On.Celeste.Player.FinalBossPushLaunch += modFBPL;
+        On.Celeste.Player.FinalBossPushLaunch += mod_player_finalBossPushLaunch;
         On.Celeste.FinalBoss.Update += mod_finalBoss_update;
         On.Celeste.TheoCrystal.Die += mod_theoCrystal_die;
         On.Celeste.TheoCrystal.Update += mod_theoCrystal_update;
@@ -28,14 +28,14 @@ public class RestlessDaysModule : EverestModule {
     }
 
     public override void Unload() {
-        On.Celeste.Player.FinalBossPushLaunch -= modFBPL;
+        On.Celeste.Player.FinalBossPushLaunch -= mod_player_finalBossPushLaunch;
         On.Celeste.FinalBoss.Update -= mod_finalBoss_update;
         On.Celeste.TheoCrystal.Die -= mod_theoCrystal_die;
         On.Celeste.TheoCrystal.Update -= mod_theoCrystal_update;
         On.Celeste.Level.Update -= mod_level_update;
     }
 
-    private static void modFBPL(On.Celeste.Player.orig_FinalBossPushLaunch orig, Player self, int dir) {
+    private static void mod_player_finalBossPushLaunch(On.Celeste.Player.orig_FinalBossPushLaunch orig, Player self, int dir) {
         if (
             Engine.Scene is Level level
             && level.Session.Area.GetSID() == "TalveTro/RestlessDays/RestlessDays"
