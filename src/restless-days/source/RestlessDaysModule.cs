@@ -126,9 +126,9 @@ public class RestlessDaysModule : EverestModule {
         if (!self.dead) {
             self.dead = true;
 
-            Player entity = self.Level.Tracker.GetEntity<Player>();
-			if (entity != null) {
-				entity.Die(-Vector2.UnitX * (int) entity.Facing);
+            Player player = self.Level.Tracker.GetEntity<Player>();
+			if (player != null) {
+				player.Die(-Vector2.UnitX * (int) player.Facing);
 			}
 
             Audio.Play("event:/char/madeline/death", self.Position);

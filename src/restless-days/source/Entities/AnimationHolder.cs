@@ -33,30 +33,30 @@ public class AnimationHolder : Entity {
 
         Session session = (Scene as Level).Session;
         if (session.GetFlag(prefix + "call")) {
-            string removefg = "NONE";
+            string removeFlag = "NONE";
             if (session.GetFlag(prefix + "play")) {
                 Sprite.Play(prefix + GetNumber());
-                removefg = "play";
+                removeFlag = "play";
             } else {
                 if (session.GetFlag(prefix + "accel_x")) {
                     this.speed.X += GetNumber();
-                    removefg = "accel_x";
+                    removeFlag = "accel_x";
                 } else if (session.GetFlag(prefix + "deccel_x")) {
                     this.speed.X -= GetNumber();
-                    removefg = "deccel_x";
+                    removeFlag = "deccel_x";
                 } else if (session.GetFlag(prefix + "accel_y")) {
                     this.speed.Y += GetNumber();
-                    removefg = "accel_y";
+                    removeFlag = "accel_y";
                 } else if (session.GetFlag(prefix + "deccel_y")) {
                     this.speed.Y -= GetNumber();
-                    removefg = "deccel_y";
+                    removeFlag = "deccel_y";
                 } else if (session.GetFlag(prefix + "say_x")) {
-                    removefg = oldPosition.X.ToString();
+                    removeFlag = oldPosition.X.ToString();
                     int pos = (int)this.Position.X;
                     session.SetFlag(prefix + pos, true);
                     oldPosition.X = pos;
                 } else if (session.GetFlag(prefix + "say_y")) {
-                    removefg = oldPosition.Y.ToString();
+                    removeFlag = oldPosition.Y.ToString();
                     int pos = (int)this.Position.Y;
                     session.SetFlag(prefix + pos, true);
                     oldPosition.Y = pos;
@@ -64,7 +64,7 @@ public class AnimationHolder : Entity {
             }
 
             session.SetFlag(prefix + "call", false);
-            session.SetFlag(prefix + removefg, false);
+            session.SetFlag(prefix + removeFlag, false);
         }
 
         base.Update();
